@@ -15,7 +15,7 @@ namespace RRRT.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0, 0, 0, 0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0, 0, 640, 480")]
         public global::System.Drawing.Rectangle Bounds {
             get {
                 return ((global::System.Drawing.Rectangle)(this["Bounds"]));
