@@ -858,8 +858,8 @@ namespace RRRT
         }
 
         /// <summary>
-        /// Re-registers each named task with its current XML, adding TASK_DONT_ADD_PRINCIPAL_ACE.
-        /// The first failure is thrown to the caller.
+        /// Disables each named task and re-registers it with its XML, which then says it is
+        /// disabled, adding TASK_DONT_ADD_PRINCIPAL_ACE. The first failure is thrown to the caller.
         /// </summary>
         public void disableTask(List<String> list)
         {
@@ -881,6 +881,7 @@ namespace RRRT
                         try
                         {
                             task = folder.GetTask(name);
+                            task.Enabled = false;
 
                             string xml = task.Xml;
 
