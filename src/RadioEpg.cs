@@ -939,6 +939,7 @@ class RadioEpg
     }
     public string exec_app(string text)
     {
+        if (task == null) task = new RRRT.TaskSkeduler();
         ReserveData r = JsonConvert.DeserializeObject<ReserveData>(text);
         RRRT.TaskSettings s = RRRT.TaskSkedulerSettings.load();
         foreach (RRRT.AppliCommand c in s.AppPreset)
