@@ -72,11 +72,13 @@ namespace TaskScheduler
         }
 
         /// <summary>
-        /// "\" is the root; a folder that was never created throws, as the real one does.
+        /// "\" is the root, which is always there; a folder that was never created throws, as
+        /// the real one does.
         /// </summary>
         public ITaskFolder GetFolder(string path)
         {
             string dir = StubTaskFolder.ToFilePath(path);
+            if (path.Trim('\\').Length == 0) Directory.CreateDirectory(dir);
             if (!Directory.Exists(dir))
                 throw new FileNotFoundException("The task folder does not exist.", path);
             return new StubTaskFolder(dir);
