@@ -813,7 +813,7 @@ namespace RRRT
 
         /// <summary>
         /// Deletes the named tasks from \RRRT. The first failure ends the loop, later names are not
-        /// attempted, and no error reaches the caller.
+        /// attempted, and no error reaches the caller, nor does a missing \RRRT folder.
         /// </summary>
         public void deleteTask(List<String> list)
         {
@@ -828,10 +828,9 @@ namespace RRRT
                 ITaskFolder folder = null;
                 try
                 {
-                    folder = ts2.GetFolder(task_root_folder);
-
                     try
                     {
+                        folder = ts2.GetFolder(task_root_folder);
                         foreach (string name in list)
                         {
                             folder.DeleteTask(name, 0);
