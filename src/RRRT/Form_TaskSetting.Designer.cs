@@ -118,34 +118,29 @@ namespace RRRT {
 			// 
 			// columnCmdName
 			// 
-			this.columnCmdName.DataPropertyName = "Name";
 			this.columnCmdName.HeaderText = "名前";
 			this.columnCmdName.Name = "columnCmdName";
 			// 
 			// columnCmdCommand
 			// 
-			this.columnCmdCommand.DataPropertyName = "Command";
 			this.columnCmdCommand.HeaderText = "コマンド";
 			this.columnCmdCommand.Name = "columnCmdCommand";
 			this.columnCmdCommand.Width = 150;
 			// 
 			// columnCmdArguments
 			// 
-			this.columnCmdArguments.DataPropertyName = "Arguments";
 			this.columnCmdArguments.HeaderText = "引数";
 			this.columnCmdArguments.Name = "columnCmdArguments";
 			this.columnCmdArguments.Width = 150;
 			// 
 			// columnCmdMargin
 			// 
-			this.columnCmdMargin.DataPropertyName = "Margin";
 			this.columnCmdMargin.HeaderText = "マージン(秒)";
 			this.columnCmdMargin.Name = "columnCmdMargin";
 			this.columnCmdMargin.Width = 70;
 			// 
 			// columnCmdAfterExecute
 			// 
-			this.columnCmdAfterExecute.DataPropertyName = "AfterExecute";
 			this.columnCmdAfterExecute.HeaderText = "終了後に実行";
 			this.columnCmdAfterExecute.Name = "columnCmdAfterExecute";
 			this.columnCmdAfterExecute.Width = 60;
@@ -176,20 +171,17 @@ namespace RRRT {
 			// 
 			// columnAppName
 			// 
-			this.columnAppName.DataPropertyName = "Name";
 			this.columnAppName.HeaderText = "名前";
 			this.columnAppName.Name = "columnAppName";
 			// 
 			// columnAppCommand
 			// 
-			this.columnAppCommand.DataPropertyName = "Command";
 			this.columnAppCommand.HeaderText = "コマンド";
 			this.columnAppCommand.Name = "columnAppCommand";
 			this.columnAppCommand.Width = 200;
 			// 
 			// columnAppArguments
 			// 
-			this.columnAppArguments.DataPropertyName = "Arguments";
 			this.columnAppArguments.HeaderText = "引数";
 			this.columnAppArguments.Name = "columnAppArguments";
 			this.columnAppArguments.Width = 200;
