@@ -25,11 +25,6 @@ namespace RRRT.Tests
             };
         }
 
-        static JArray Reserves(Form1 form)
-        {
-            return (JArray)Page.Get(form, "cmd=SendEnumReserve")["result"];
-        }
-
         static JArray Search(Form1 form, object condition)
         {
             return (JArray)Page.Post(form, "SendSearchPg", condition)["result"];
@@ -109,7 +104,7 @@ namespace RRRT.Tests
                     string log = (string)Page.Get(form, "cmd=autoreserve_exec")["result"];
 
                     Assert.Contains("予約成功:ラジオドラマ 星の海(2) TBSラジオ " + Drama.AddMinutes(30).ToString("yyyy/MM/dd HH:mm:ss") + " 条件番号(1)<br/>", log);
-                    JArray reserves = Reserves(form);
+                    JArray reserves = Page.Reserves(form);
                     Assert.Contains(reserves, r => (string)r["Title"] == "ラジオドラマ 星の海(1)" && (DateTime)r["StartTime"] == Drama && (int)r["DurationSecond"] == 1800);
                     Assert.Contains(reserves, r => (string)r["Title"] == "ラジオドラマ 星の海(2)" && (DateTime)r["StartTime"] == Drama.AddMinutes(30));
                     Assert.Contains("自動予約終了", File.ReadAllText(work.PathOf("Setting", "autoreserve_log.txt")));
@@ -129,7 +124,7 @@ namespace RRRT.Tests
 
                     Page.Get(form, "cmd=autoreserve_exec");
 
-                    JArray reserves = Reserves(form);
+                    JArray reserves = Page.Reserves(form);
                     Assert.Contains(reserves, r => (string)r["Title"] == "ラジオドラマ 星の海" && (DateTime)r["StartTime"] == Drama && (int)r["DurationSecond"] == 3600);
                     Assert.DoesNotContain(reserves, r => (DateTime)r["StartTime"] == Drama.AddMinutes(30));
                 }
@@ -149,7 +144,7 @@ namespace RRRT.Tests
                     string log = (string)Page.Get(form, "cmd=autoreserve_exec")["result"];
 
                     Assert.Contains("放送後予約:ラジオドラマ 星の海(1) TBSラジオ " + Drama.ToString("yyyy/MM/dd HH:mm:ss"), log);
-                    JArray reserves = Reserves(form);
+                    JArray reserves = Page.Reserves(form);
                     Assert.DoesNotContain(reserves, r => (string)r["Title"] == "ラジオドラマ 星の海(1)" && (DateTime)r["StartTime"] == Drama);
                     JToken check = reserves.Single(r => (string)r["Title"] == "予約実行:" + Drama.ToString("yyyyMMddHHmmss") + "-星の海 (1)");
                     Assert.Equal("確認", (string)check["RecFileNameList"][0]);

@@ -25,11 +25,6 @@ namespace RRRT.Tests
             return doc.SelectSingleNode("/t:Task/t:" + path.Replace("/", "/t:"), ns);
         }
 
-        static JArray Reserves(Form1 form)
-        {
-            return (JArray)Page.Get(form, "cmd=SendEnumReserve")["result"];
-        }
-
         [Fact]
         public void ReservationsAreAddedListedDisabledAndDeleted()
         {
@@ -42,7 +37,7 @@ namespace RRRT.Tests
                     Assert.Equal("OK", (string)Page.Post(form, "SendAddTaskReserve", new[] { Page.Programme(start, 1800, "ラジオドラマ 星の海(1)", "録音") })["status"]);
                     Assert.Equal("OK", (string)Page.Post(form, "SendAddTaskReserve", new[] { Page.Programme(start.AddHours(1), 10800, "ミュージック・ナイト", "録音", 34) })["status"]);
 
-                    JArray list = Reserves(form);
+                    JArray list = Page.Reserves(form);
                     Assert.Equal(2, list.Count);
                     JToken once = list.Single(r => (string)r["Title"] == "ラジオドラマ 星の海(1)");
                     Assert.Equal("TBSラジオ", (string)once["StationName"]);
@@ -58,12 +53,12 @@ namespace RRRT.Tests
                     string name = (string)once["RecFilePath"];
                     Assert.Equal("ラジオドラマ 星の海(1)-" + start.ToString("yyyyMMddHHmmss") + "-録音", name);
                     Assert.Equal("OK", (string)Page.Post(form, "SendDisableReserve", new[] { name })["status"]);
-                    JArray after = Reserves(form);
+                    JArray after = Page.Reserves(form);
                     Assert.Equal(5, (int)after.Single(r => (string)r["RecFilePath"] == name)["RecSetting"]["RecMode"]);
                     Assert.Equal(0, (int)after.Single(r => (string)r["RecFilePath"] != name)["RecSetting"]["RecMode"]);
 
                     Assert.Equal("OK", (string)Page.Post(form, "SendDelReserve", new[] { name })["status"]);
-                    Assert.Equal(new[] { "ミュージック・ナイト" }, Reserves(form).Select(r => (string)r["Title"]));
+                    Assert.Equal(new[] { "ミュージック・ナイト" }, Page.Reserves(form).Select(r => (string)r["Title"]));
                 }
             }
         }

@@ -138,6 +138,11 @@ namespace RRRT.Tests
             return JObject.Parse(form.cgi_get("/cgi?" + query));
         }
 
+        public static JArray Reserves(Form1 form)
+        {
+            return (JArray)Get(form, "cmd=SendEnumReserve")["result"];
+        }
+
         public static JObject Post(Form1 form, string cmd, object param)
         {
             string json = param as string ?? JsonConvert.SerializeObject(param);
