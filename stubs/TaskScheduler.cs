@@ -14,20 +14,14 @@ namespace TaskScheduler
 {
     public enum _TASK_STATE
     {
-        TASK_STATE_UNKNOWN = 0,
         TASK_STATE_DISABLED = 1,
-        TASK_STATE_QUEUED = 2,
-        TASK_STATE_READY = 3,
-        TASK_STATE_RUNNING = 4
+        TASK_STATE_READY = 3
     }
 
     public enum _TASK_CREATION
     {
-        TASK_VALIDATE_ONLY = 1,
-        TASK_CREATE = 2,
         TASK_UPDATE = 4,
         TASK_CREATE_OR_UPDATE = 6,
-        TASK_DISABLE = 8,
         TASK_DONT_ADD_PRINCIPAL_ACE = 0x10
     }
 
@@ -114,30 +108,42 @@ namespace TaskScheduler
             return list;
         }
 
-        public IRegisteredTask GetTask(string path)
+        /// <summary>
+        /// A path that starts with "\" is taken from the root; any other is inside this folder.
+        /// </summary>
+        string TaskFile(string path)
         {
-            string file = Path.Combine(dir, path.Replace('\\', Path.DirectorySeparatorChar) + ".xml");
+            return (path.StartsWith("\\") ? ToFilePath(path) : Path.Combine(dir, path.Replace('\\', Path.DirectorySeparatorChar))) + ".xml";
+        }
+
+        /// <summary>
+        /// A missing task throws, as the real one does.
+        /// </summary>
+        string ExistingTaskFile(string path)
+        {
+            string file = TaskFile(path);
             if (!File.Exists(file))
                 throw new FileNotFoundException("The task does not exist.", path);
-            return new StubRegisteredTask(file);
+            return file;
+        }
+
+        public IRegisteredTask GetTask(string path)
+        {
+            return new StubRegisteredTask(ExistingTaskFile(path));
         }
 
         public void DeleteTask(string name, int flags)
         {
-            string file = Path.Combine(dir, name + ".xml");
-            if (!File.Exists(file))
-                throw new FileNotFoundException("The task does not exist.", name);
-            File.Delete(file);
+            File.Delete(ExistingTaskFile(name));
         }
 
         /// <summary>
-        /// A path that starts with "\" is taken from the root, creating its folders; any other
-        /// is inside this folder. XML that does not parse is refused.
+        /// Creates the task's folders; XML that does not parse is refused.
         /// </summary>
         public IRegisteredTask RegisterTask(string path, string xmlText, int flags, object userId, object password, _TASK_LOGON_TYPE logonType, object sddl)
         {
             new XmlDocument().LoadXml(xmlText);
-            string file = (path.StartsWith("\\") ? ToFilePath(path) : Path.Combine(dir, path.Replace('\\', Path.DirectorySeparatorChar))) + ".xml";
+            string file = TaskFile(path);
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.WriteAllText(file, xmlText);
             return new StubRegisteredTask(file);
