@@ -96,6 +96,7 @@ namespace RRRT {
 			this.Controls.Add(this.toolStrip1);
 			this.MinimumSize = new System.Drawing.Size(640, 480);
 			this.Name = "Form1";
+			this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
 			this.Text = "ラジオの番組表";
 			this.Load += new System.EventHandler(this.Form1_Load);
 			this.toolStrip1.ResumeLayout(false);

@@ -35,7 +35,9 @@ namespace RRRT.Tests
                 }
                 using (var form = new Form1())
                 {
-                    Assert.Equal(bounds, form.Bounds);
+                    form.Show();
+                    Assert.Equal(bounds.Location, form.Location);
+                    Assert.Equal(bounds.Size, form.Size);
                     Assert.Equal("3", form.getItem("station"));
                     Assert.Equal("", form.getItem("cmdpreset"));
 
