@@ -449,7 +449,7 @@ class RadioEpg
         String area = station_table[station_id].area;
         String url = "http://radiko.jp/v3/program/date/" + target_day.ToString("yyyyMMdd") + "/" + area + ".xml";
         //日時から最初と終わりの日を求める
-        if (today.AddDays(-8) <= target_day) {
+        if (today.AddDays(-8) <= target_day && radio_epg.ContainsKey(station_id)) {
             //放送日の指定
             DateTime d = new DateTime(target_day.Year, target_day.Month, target_day.Day, 5, 0, 0);
             //終わりの日時は放送開始日＋一日
@@ -550,8 +550,8 @@ class RadioEpg
             }
             if (id == 0)
             {
-                //見つからなかったら終わる
-                return;
+                //見つからなかったら次の局へ
+                continue;
             }
             //存在しないならおく
             if (!epgdic.ContainsKey(id)) epgdic.Add(id, new List<EpgEventInfo>());
@@ -625,7 +625,7 @@ class RadioEpg
                     radio_epg_last.Add(id, get_todaynum());
                 }
             }
-            radio_epg_update[id] = 1;
+            if (epgdic == radio_epg) radio_epg_update[id] = 1;
         }
     }
     public void convert_nhk(Stream s, string tag)

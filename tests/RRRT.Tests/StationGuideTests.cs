@@ -69,6 +69,24 @@ namespace RRRT.Tests
         }
 
         [Fact]
+        public void GuideOfAStationAfterOneMissingFromTheStationTable()
+        {
+            using (var work = new WorkFolder())
+            {
+                // radiko's area guide holds a station that came after the table was built (QRR)
+                new Form1().Dispose();
+                JObject table = JObject.Parse(File.ReadAllText(work.PathOf("Setting", "radio_station.json")));
+                table.Remove("2");
+                File.WriteAllText(work.PathOf("Setting", "radio_station.json"), table.ToString());
+                using (var form = new Form1())
+                {
+                    JArray guide = (JArray)Page.Get(form, "cmd=SendEnumRadioPgInfo&service=3")["result"];
+                    Assert.Contains(guide, e => (string)e["ShortInfo"]["event_name"] == "野球中継");
+                }
+            }
+        }
+
+        [Fact]
         public void NhkGuideComesFromItsApiAndAnUnknownServiceIsNG()
         {
             using (var work = new WorkFolder())
@@ -94,7 +112,13 @@ namespace RRRT.Tests
             using (var form = new Form1())
             {
                 DateTime yesterday = DateTime.Now.AddHours(-5).Date.AddDays(-1);
-                Page.Get(form, "cmd=SendEnumRadioPgInfo&service=6");
+                // a station whose guide was not loaded yet, and a day older than eight days
+                JArray mbs = (JArray)Page.Get(form, "cmd=SendEnumOldPgInfo&service=7&date=" + yesterday.ToString("yyyy/MM/dd"))["result"];
+                Assert.Equal(new[] { "朝の毎日", "昼の毎日", "夜の毎日", "深夜の毎日" },
+                    mbs.Where(e => BroadcastDay(e) == yesterday).Select(e => (string)e["ShortInfo"]["event_name"]));
+                JArray older = (JArray)Page.Get(form, "cmd=SendEnumOldPgInfo&service=1&date=" + yesterday.AddDays(-9).ToString("yyyy/MM/dd"))["result"];
+                Assert.Equal(yesterday.AddDays(-9).AddHours(5), (DateTime)older[0]["start_time"]);
+                Assert.Equal("OK", (string)Page.Get(form, "cmd=SendEnumRadioPgInfo&service=6")["status"]);
 
                 JArray guide = (JArray)Page.Get(form, "cmd=SendEnumOldPgInfo&service=6&date=" + yesterday.ToString("yyyy/MM/dd"))["result"];
 
