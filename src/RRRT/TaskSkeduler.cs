@@ -196,7 +196,7 @@ namespace RRRT
                     dt_reserve = start_time.AddSeconds(duration + margin_sec);
 
                 // 過去に実行予定だった場合
-                if (dt_reserve < DateTime.Now)
+                if (dayofweek == 0 && dt_reserve < DateTime.Now)
                     dt_reserve = DateTime.Now.AddSeconds(10);
 
                 if (dayofweek == 0)

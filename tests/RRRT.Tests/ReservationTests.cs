@@ -81,12 +81,14 @@ namespace RRRT.Tests
                     Assert.Equal("/usr/bin/rec", TaskNode(work, once, "Actions/Exec/Command").InnerText);
                     Assert.Equal("ラジオドラマ 星の海(1) TBS 30 " + stamp + " 60", TaskNode(work, once, "Actions/Exec/Arguments").InnerText);
 
-                    // a start already past runs 10 s from now
+                    // a start already past runs 10 s from now, and weekly at its own time
                     DateTime past = DateTime.Today.AddHours(DateTime.Now.Hour).AddHours(-2);
                     DateTime before = DateTime.Now;
                     Assert.Equal("OK", (string)Page.Post(form, "SendAddTaskReserve", new[] { Page.Programme(past, 3600, "おはようラジオ", "録音") })["status"]);
                     DateTime run = DateTime.Parse(TaskNode(work, "おはようラジオ-" + past.ToString("yyyyMMddHHmmss") + "-録音", "Triggers/TimeTrigger/StartBoundary").InnerText);
                     Assert.InRange(run, before.AddSeconds(9), DateTime.Now.AddSeconds(10));
+                    Assert.Equal("OK", (string)Page.Post(form, "SendAddTaskReserve", new[] { Page.Programme(past, 3600, "おはようラジオ", "録音", 127) })["status"]);
+                    Assert.Equal(past.AddSeconds(-60).ToString("s"), TaskNode(work, "おはようラジオ-" + past.ToString("yyyyMMddHHmmss") + "-録音", "Triggers/CalendarTrigger/StartBoundary").InnerText);
 
                     Assert.Equal("NG", (string)Page.Post(form, "SendAddTaskReserve", new[] { Page.Programme(start, 1800, "ラジオドラマ 星の海(2)", "無いプリセット") })["status"]);
 
