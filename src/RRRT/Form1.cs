@@ -103,12 +103,12 @@ namespace RRRT {
 			radio = null;
 			radio = new RadioEpg();
 			radio.init();
-			// Refresh runs on a thread-pool thread rather than the UI thread. The 10 ms sleep only
-			// lets this call return to the page script first.
+			// The refresh is handed back to the UI thread, which owns the browser control. The
+			// 10 ms sleep only lets this call return to the page script first.
 			Task.Run(() =>
 			{
 				System.Threading.Thread.Sleep(10);
-				this.webBrowser1.Refresh();
+				this.BeginInvoke(new MethodInvoker(this.webBrowser1.Refresh));
 				return;
 			});
 		}
@@ -168,10 +168,9 @@ namespace RRRT {
 			} else if (cmd == "ls_store") {
 				String data;
 				data = param.Get("param");
-				// This is the same path as localStorage_filename, differing only in case, which
-				// Windows ignores. Form1_FormClosing rewrites it from the in-memory dictionary,
-				// overwriting what was stored here.
-				FileStream outFile = new FileStream(System.IO.Directory.GetCurrentDirectory()+ @"\Setting\localstorage.json", System.IO.FileMode.Create);
+				// A file of its own: Form1_FormClosing rewrites localStorage_filename from the
+				// in-memory dictionary.
+				FileStream outFile = new FileStream(System.IO.Directory.GetCurrentDirectory()+ @"\Setting\localstorage_backup.json", System.IO.FileMode.Create);
 				StreamWriter sw = new StreamWriter(outFile);
 				sw.WriteLine(data);
 				sw.Close();
@@ -179,7 +178,7 @@ namespace RRRT {
 				response(osw, "OK");
 			}else if (cmd == "ls_restore") {
 				try {
-					FileStream inFile = new FileStream(System.IO.Directory.GetCurrentDirectory() + @"\Setting\localstorage.json", System.IO.FileMode.Open);
+					FileStream inFile = new FileStream(System.IO.Directory.GetCurrentDirectory() + @"\Setting\localstorage_backup.json", System.IO.FileMode.Open);
 					StreamReader sr = new StreamReader(inFile);
 					String writedJson = sr.ReadToEnd();
 					sr.Close();
