@@ -191,6 +191,7 @@ class RadioEpg
                 HttpWebResponse webres = (HttpWebResponse)ex.Response;
                 Console.WriteLine(webres.ResponseUri);
                 Console.WriteLine("{0}:{1}:{2}", webres.StatusCode, webres.StatusDescription, url);
+                webres.Close();
             }
             else
             {
@@ -560,8 +561,8 @@ class RadioEpg
             DateTime d = get_today().AddDays(-8);
             for (int i = epgdic[id].Count - 1; i >= 0; i--)
             {
-                epgdic[id][i].start_time.AddSeconds(epgdic[id][i].durationSec);
-                if (epgdic[id][i].start_time < d) epgdic[id].Remove(epgdic[id][i]);
+                DateTime end_time = epgdic[id][i].start_time.AddSeconds(epgdic[id][i].durationSec);
+                if (end_time <= d) epgdic[id].Remove(epgdic[id][i]);
             }
             //radiko形式のXMLでscdが無いときは番組が直下にある
             XmlNode node2 = childNode.SelectSingleNode("scd");
@@ -653,8 +654,8 @@ class RadioEpg
         DateTime d = get_today().AddDays(-8);
         for (int i = radio_epg[id].Count - 1; i >= 0; i--)
         {
-            radio_epg[id][i].start_time.AddSeconds(radio_epg[id][i].durationSec);
-            if (radio_epg[id][i].start_time < d) radio_epg[id].Remove(radio_epg[id][i]);
+            DateTime end_time = radio_epg[id][i].start_time.AddSeconds(radio_epg[id][i].durationSec);
+            if (end_time <= d) radio_epg[id].Remove(radio_epg[id][i]);
         }
         XmlNodeList itemList = node.SelectNodes("item");
         foreach (XmlNode item in itemList)
@@ -741,8 +742,8 @@ class RadioEpg
         DateTime d = get_today().AddDays(-8);
         for (int i = radio_epg[id].Count - 1; i >= 0; i--)
         {
-            radio_epg[id][i].start_time.AddSeconds(radio_epg[id][i].durationSec);
-            if (radio_epg[id][i].start_time < d) radio_epg[id].Remove(radio_epg[id][i]);
+            DateTime end_time = radio_epg[id][i].start_time.AddSeconds(radio_epg[id][i].durationSec);
+            if (end_time <= d) radio_epg[id].Remove(radio_epg[id][i]);
         }
         foreach (JToken jt in ja)
         {
@@ -1237,7 +1238,7 @@ class RadioEpg
         }
         log_add("自動予約終了");
         var lmsg = log_save();
-        return "\"" + lmsg + "\"";
+        return JsonConvert.SerializeObject(lmsg);
     }
     public void log_clear()
     {
