@@ -665,16 +665,16 @@ namespace RRRT
                             XmlElement root = doc.DocumentElement;
 
                             XmlNode remark = root.SelectSingleNode("/pre:Task/pre:RegistrationInfo/pre:Description", context); 
-                            XmlNode arg = root.SelectSingleNode("/pre:Task/pre:Actions/pre:Exec/pre:Command", context);
-                            XmlNode command = root.SelectSingleNode("/pre:Task/pre:Actions/pre:Exec/pre:Arguments", context);
+                            XmlNode command = root.SelectSingleNode("/pre:Task/pre:Actions/pre:Exec/pre:Command", context);
+                            XmlNode arguments = root.SelectSingleNode("/pre:Task/pre:Actions/pre:Exec/pre:Arguments", context);
 
                             // Tasks without a Description get an empty string and, unless they are
                             // check tasks, fall out at the field-count test.
                             string remark_val = "";
-                            if (remark != null) remark_val = ((XmlElement)remark).InnerText;
+                            if (remark != null) remark_val = remark.InnerText;
                             // Comment becomes the command path, a space, then the arguments.
-                            string CommandPath = ((XmlElement)arg).InnerText;
-                            if (command != null) CommandPath += " " + ((XmlElement)command).InnerText;
+                            string CommandPath = command.InnerText;
+                            if (arguments != null) CommandPath += " " + arguments.InnerText;
 
 
                             sb.AppendLine("=========");
