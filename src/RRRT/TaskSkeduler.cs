@@ -294,20 +294,20 @@ namespace RRRT
 
             TaskSettings ts = TaskSkedulerSettings.load();
 
-            ITaskService ts2 = null;
-            IRegisteredTaskCollection cola = null;
+            ITaskService service = null;
+            IRegisteredTaskCollection tasks = null;
 
             try
             {
-                ts2 = (ITaskService)new TaskScheduler.TaskScheduler();
-                ts2.Connect(null, null, null, null);
+                service = new TaskScheduler.TaskScheduler();
+                service.Connect(null, null, null, null);
                 ITaskFolder folder = null;
                 try
                 {
-                    folder = ts2.GetFolder(task_root_folder);
+                    folder = service.GetFolder(task_root_folder);
                     try
                     {
-                        cola = folder.GetTasks(0);
+                        tasks = folder.GetTasks(0);
                     }
                     catch (System.UnauthorizedAccessException e)
                     {
@@ -332,11 +332,11 @@ namespace RRRT
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(folder);
                 }
 
-                if (cola != null)
+                if (tasks != null)
                 {
                     // Each task is released in the finally even when returning true from inside
                     // the loop.
-                    foreach (IRegisteredTask task in cola)
+                    foreach (IRegisteredTask task in tasks)
                     {
                         try
                         {
@@ -367,11 +367,11 @@ namespace RRRT
             }
             finally
             {
-                if (cola != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(cola);
+                if (tasks != null)
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(tasks);
 
-                if (ts2 != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(ts2);
+                if (service != null)
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(service);
             }
 
             return false;
@@ -547,20 +547,20 @@ namespace RRRT
         {
             TaskSettings ts = TaskSkedulerSettings.load();
 
-            ITaskService ts2 = null;
+            ITaskService service = null;
             try
             {
-                ts2 = (ITaskService)new TaskScheduler.TaskScheduler();
+                service = new TaskScheduler.TaskScheduler();
 
                 // コンピュータへの接続
-                ts2.Connect(null, null, null, null);
+                service.Connect(null, null, null, null);
 
                 ITaskFolder folder = null;
                 try
                 {
                     string fullpath = task_root_folder + "\\" + task_name;
 
-                    folder = ts2.GetFolder(@"\");
+                    folder = service.GetFolder(@"\");
                     try
                     {
                         // 作成した定義でコンピュータに登録
@@ -589,8 +589,8 @@ namespace RRRT
             }
             finally
             {
-                if (ts2 != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(ts2);
+                if (service != null)
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(service);
             }
         }
 
@@ -604,20 +604,20 @@ namespace RRRT
 
             TaskSettings ts = TaskSkedulerSettings.load();
 
-            ITaskService ts2 = null;
-            IRegisteredTaskCollection cola = null;
+            ITaskService service = null;
+            IRegisteredTaskCollection tasks = null;
 
             try
             {
-                ts2 = (ITaskService)new TaskScheduler.TaskScheduler();
-                ts2.Connect(null, null, null, null);
+                service = new TaskScheduler.TaskScheduler();
+                service.Connect(null, null, null, null);
                 ITaskFolder folder = null;
                 try
                 {
-                    folder = ts2.GetFolder(task_root_folder);
+                    folder = service.GetFolder(task_root_folder);
                     try
                     {
-                        cola = folder.GetTasks(0);
+                        tasks = folder.GetTasks(0);
                     }
                     catch (System.UnauthorizedAccessException e)
                     {
@@ -642,12 +642,12 @@ namespace RRRT
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(folder);
                 }
 
-                if (cola != null)
+                if (tasks != null)
                 {
                     // sb collects a text dump of each task and is not returned.
                     StringBuilder sb = new StringBuilder();
 
-                    foreach (IRegisteredTask task in cola)
+                    foreach (IRegisteredTask task in tasks)
                     {
                         try
                         {
@@ -801,11 +801,11 @@ namespace RRRT
             }
             finally
             {
-                if (cola != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(cola);
+                if (tasks != null)
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(tasks);
 
-                if (ts2 != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(ts2);
+                if (service != null)
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(service);
             }
 
             return r_list.ToArray();
@@ -819,18 +819,18 @@ namespace RRRT
         {
             TaskSettings ts = TaskSkedulerSettings.load();
 
-            ITaskService ts2 = null;
+            ITaskService service = null;
 
             try
             {
-                ts2 = (ITaskService)new TaskScheduler.TaskScheduler();
-                ts2.Connect(null, null, null, null);
+                service = new TaskScheduler.TaskScheduler();
+                service.Connect(null, null, null, null);
                 ITaskFolder folder = null;
                 try
                 {
                     try
                     {
-                        folder = ts2.GetFolder(task_root_folder);
+                        folder = service.GetFolder(task_root_folder);
                         foreach (string name in list)
                         {
                             folder.DeleteTask(name, 0);
@@ -851,8 +851,8 @@ namespace RRRT
             }
             finally
             {
-                if (ts2 != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(ts2);
+                if (service != null)
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(service);
             }
         }
 
@@ -864,16 +864,16 @@ namespace RRRT
         {
             TaskSettings ts = TaskSkedulerSettings.load();
 
-            ITaskService ts2 = null;
+            ITaskService service = null;
 
             try
             {
-                ts2 = (ITaskService)new TaskScheduler.TaskScheduler();
-                ts2.Connect(null, null, null, null);
+                service = new TaskScheduler.TaskScheduler();
+                service.Connect(null, null, null, null);
                 ITaskFolder folder = null;
                 try
                 {
-                    folder = ts2.GetFolder(task_root_folder);
+                    folder = service.GetFolder(task_root_folder);
                     foreach (string name in list)
                     {
                         IRegisteredTask task = null;
@@ -916,8 +916,8 @@ namespace RRRT
             }
             finally
             {
-                if (ts2 != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(ts2);
+                if (service != null)
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(service);
             }
         }
     }
