@@ -236,7 +236,7 @@ namespace RRRT
                     for (int i = 0; i < 7; i++)
                     {
                         if ((dw % 2) == 1)
-                            ((XmlElement)daysNode).PrependChild((XmlNode)doc.CreateElement(weeks[i], xmlns));
+                            daysNode.PrependChild(doc.CreateElement(weeks[i], xmlns));
                         dw /= 2;
                     }
 
@@ -261,10 +261,10 @@ namespace RRRT
                 arguments.InnerText = args;
 
                 // remark
-                XmlNode remark = root.SelectSingleNode("/pre:Task/pre:RegistrationInfo/pre:Description", context); ;
-                // Whole seconds since the FILETIME epoch in UTC; 10,000,000 ticks of 100 ns make
-                // one second, and any fraction is dropped. readTask multiplies it back.
-                long start = start_time.ToFileTime() / (long)10000000;
+                XmlNode remark = root.SelectSingleNode("/pre:Task/pre:RegistrationInfo/pre:Description", context);
+                // Whole seconds since the FILETIME epoch in UTC; any fraction is dropped. readTask
+                // multiplies it back.
+                long start = start_time.ToFileTime() / TimeSpan.TicksPerSecond;
                 // Field order is tag, start, duration, dayofweek, title, preset, keyword flag.
                 // readTask reads the fields by these positions. Commas in title and preset become
                 // full-width so the split stays aligned.
@@ -290,8 +290,6 @@ namespace RRRT
         {
             // Returns true only if a task named exactly autoreserve_task_name is in \RRRT. Any
             // error, including a missing folder, gives false.
-            List<ReserveData>  r_list = new List<ReserveData>();
-
             TaskSettings ts = TaskSkedulerSettings.load();
 
             ITaskService service = null;
@@ -404,8 +402,8 @@ namespace RRRT
 
                 // rand 0–29 gives 06:00–06:29 and rand 30–59 gives 05:30–05:59, so the start time
                 // falls between 05:30 and 06:29. rand 12 gives 06:12 and rand 45 gives 05:45.
-                double rand = new Random().Next(60);
-                DateTime dt_reserve = new DateTime(2018, 1, 1, 5 + (rand < 30 ? 1 : 0), (int)rand, 0);
+                int rand = new Random().Next(60);
+                DateTime dt_reserve = new DateTime(2018, 1, 1, 5 + (rand < 30 ? 1 : 0), rand, 0);
                 schTrigger.InnerText = dt_reserve.ToString("s");
 
 
@@ -738,7 +736,7 @@ namespace RRRT
                                     rd.Title = datas[4];//タイトル
                                     // Turns regist's whole seconds back into 100 ns FILETIME
                                     // ticks, read as UTC.
-                                    long startlong = long.Parse(datas[1]) * (long)1000 * (long)1000 * (long)10;
+                                    long startlong = long.Parse(datas[1]) * TimeSpan.TicksPerSecond;
                                     rd.StartTime = DateTime.FromFileTimeUtc(startlong);
 
                                     // 録画開始時間（運用番組表に記載されている値を使用）
