@@ -234,16 +234,16 @@ class RadioEpg
             {
                 DateTime d = get_today();
                 List<string> external_info = external_table[tag];
-                String network_id = external_info[3];
-                String api_station_tag = external_info[4];
+                String nhk_service_id = external_info[3];
+                String nhk_area_code = external_info[4];
                 for (int i = 0; i < day_count; i++)
                 {
                     //http://api.nhk.or.jp/v2/pg/list/{area}/{service}/{date}.json?key={key}
-                    String url = "http://api.nhk.or.jp/v2/pg/list/" + api_station_tag + "/" + network_id + "/" + d.ToString("yyyy-MM-dd") + ".json?key=" + apikey;
+                    String url = "http://api.nhk.or.jp/v2/pg/list/" + nhk_area_code + "/" + nhk_service_id + "/" + d.ToString("yyyy-MM-dd") + ".json?key=" + apikey;
                     Stream resStream = connect(url);
                     if (resStream != null)
                     {
-                        convert_nhk_json(resStream, tag, network_id);
+                        convert_nhk_json(resStream, tag, nhk_service_id);
                         resStream.Close();
                     }
                     d = d.AddDays(1);
@@ -711,7 +711,7 @@ class RadioEpg
         }
         radio_epg_update[id] = 1;
     }
-    public void convert_nhk_json(Stream s, string tag, string api_station_tag)
+    public void convert_nhk_json(Stream s, string tag, string nhk_service_id)
     {
         StreamReader sr = new StreamReader(s);
         string msg = sr.ReadToEnd();
@@ -720,7 +720,7 @@ class RadioEpg
         //パース
         JObject o = (JObject)JsonConvert.DeserializeObject(msg);
         JObject o2 = (JObject)o.GetValue("list");
-        JArray ja = (JArray)o2.GetValue(api_station_tag);
+        JArray ja = (JArray)o2.GetValue(nhk_service_id);
 
         UInt32 id = 0;
         foreach (KeyValuePair<UInt32, RadioStationInfo> kvp in station_table)
