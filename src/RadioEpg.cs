@@ -403,8 +403,7 @@ class RadioEpg
         RadioStationInfo ri = stationtag_to_id(tag);
         UInt32 svid = ri.index;
         //処理対象の放送日の指定
-        var t = date;
-        var dt = new DateTime(t.Year, t.Month, t.Day, 5, 0, 0, DateTimeKind.Utc);
+        var dt = new DateTime(date.Year, date.Month, date.Day, 5, 0, 0, DateTimeKind.Utc);
         //存在しなければ取得の必要がないので何もせず終わる
         if (radio_epg[svid].Count == 0) return;
         //一つ日が指定されたらその日のプログラムを削除
@@ -456,10 +455,9 @@ class RadioEpg
             //終わりの日時は放送開始日＋一日
             DateTime d2 = d.AddDays(1);
             //キャッシュを探して無ければ取得
-            UInt32 svid = station_id;
-            for (int i = radio_epg[svid].Count - 1; i >= 0; i--)
+            for (int i = radio_epg[station_id].Count - 1; i >= 0; i--)
             {
-                EpgEventInfo e = radio_epg[svid][i];
+                EpgEventInfo e = radio_epg[station_id][i];
                 if (d <= e.start_time && e.start_time < d2) return JsonConvert.SerializeObject(radio_epg[station_id]);
             }
         }
@@ -919,24 +917,24 @@ class RadioEpg
     }
     public string getPreset()
     {
-        List<string> pre1 = new List<string>();
+        List<string> cmdpreset = new List<string>();
         RRRT.TaskSettings s = RRRT.TaskSkedulerSettings.load();
         foreach (RRRT.TaskCommand c in s.CmdPreset)
         {
-            pre1.Add(c.Name);
+            cmdpreset.Add(c.Name);
         }
-        List<string> pre2 = new List<string>();
+        List<string> apppreset = new List<string>();
         foreach (RRRT.AppliCommand c in s.AppPreset)
         {
-            pre2.Add(c.Name);
+            apppreset.Add(c.Name);
         }
         Dictionary<string, List<string>> pre = new Dictionary<string, List<string>>();
-        pre["cmdpreset"] = pre1;
-        pre["apppreset"] = pre2;
+        pre["cmdpreset"] = cmdpreset;
+        pre["apppreset"] = apppreset;
         string json = JsonConvert.SerializeObject(pre);
         Console.WriteLine("プリセット:" + json);
 
-        return JsonConvert.SerializeObject(pre);
+        return json;
     }
     public string exec_app(string text)
     {
