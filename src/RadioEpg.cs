@@ -896,12 +896,12 @@ class RadioEpg
         return "OK";
     }
 
-    private class TmpStruct
+    private class TimefreeStruct
     {
         public string date;
         public UInt16 ServiceID;
 
-        private TmpStruct()
+        private TimefreeStruct()
         {
             date = null;
             ServiceID = 0;
@@ -910,7 +910,7 @@ class RadioEpg
 
     public string timefree(string text)
     {
-        TmpStruct ts = JsonConvert.DeserializeObject<TmpStruct>(text);
+        TimefreeStruct ts = JsonConvert.DeserializeObject<TimefreeStruct>(text);
         var tag = station_table[ts.ServiceID].tag;
         System.Diagnostics.Process.Start("http://radiko.jp/#!/ts/" + Uri.EscapeDataString(tag) + "/" + Uri.EscapeDataString(ts.date ?? ""));
         return "OK";
@@ -986,11 +986,11 @@ class RadioEpg
         }
         return false;
     }
-    private List<EpgEventInfo> search_program(SearchStruct tmp)
+    private List<EpgEventInfo> search_program(SearchStruct condition)
     {
         List<EpgEventInfo> list = new List<EpgEventInfo>();
 
-        string[] stations = tmp.Station.Split(',');
+        string[] stations = condition.Station.Split(',');
         foreach (string station in stations)
         {
             Console.WriteLine("search:" + station);
@@ -1002,19 +1002,19 @@ class RadioEpg
                 {
                     foreach (EpgEventInfo e in radio_epg[ri.index])
                     {
-                        if (tmp.DayOfWeek > 0)
+                        if (condition.DayOfWeek > 0)
                         {
-                            if ((tmp.DayOfWeek & (1 << (int)e.start_time.DayOfWeek)) == 0) continue;
+                            if ((condition.DayOfWeek & (1 << (int)e.start_time.DayOfWeek)) == 0) continue;
                         }
-                        if ((tmp.SearchTitle == 1 && search_line(e.ShortInfo.event_name, tmp.Keyword)) ||
-                            (tmp.SearchPfm == 1 && search_line(e.ShortInfo.text_char, tmp.Keyword)) ||
-                            (tmp.SearchExplan == 1 && e.ExtInfo != null && search_line(e.ExtInfo.text_char, tmp.Keyword)))
+                        if ((condition.SearchTitle == 1 && search_line(e.ShortInfo.event_name, condition.Keyword)) ||
+                            (condition.SearchPfm == 1 && search_line(e.ShortInfo.text_char, condition.Keyword)) ||
+                            (condition.SearchExplan == 1 && e.ExtInfo != null && search_line(e.ExtInfo.text_char, condition.Keyword)))
                         {
                             //検索していたワードを覚えておく
                             string str = search_word;
-                            if (tmp.SearchTitle == 1 && search_line(e.ShortInfo.event_name, tmp.NotWord)) continue;
-                            if (tmp.SearchPfm == 1 && search_line(e.ShortInfo.text_char, tmp.NotWord)) continue;
-                            if (tmp.SearchExplan == 1 && e.ExtInfo != null && search_line(e.ExtInfo.text_char, tmp.NotWord)) continue;
+                            if (condition.SearchTitle == 1 && search_line(e.ShortInfo.event_name, condition.NotWord)) continue;
+                            if (condition.SearchPfm == 1 && search_line(e.ShortInfo.text_char, condition.NotWord)) continue;
+                            if (condition.SearchExplan == 1 && e.ExtInfo != null && search_line(e.ExtInfo.text_char, condition.NotWord)) continue;
                             e.SearchWord = str;
                             list.Add(e);
                         }
@@ -1027,8 +1027,8 @@ class RadioEpg
     }
     public string search_program(string text)
     {
-        SearchStruct tmp = JsonConvert.DeserializeObject<SearchStruct>(text);
-        return JsonConvert.SerializeObject(search_program(tmp));
+        SearchStruct condition = JsonConvert.DeserializeObject<SearchStruct>(text);
+        return JsonConvert.SerializeObject(search_program(condition));
     }
 
     private class SearchStruct
@@ -1105,14 +1105,14 @@ class RadioEpg
         List<SearchStruct> list = JsonConvert.DeserializeObject<List<SearchStruct>>(json);
         for (int loop = 0; loop < list.Count; loop++)
         {
-            var tmp = list[loop];
-            if (search_tag != null && search_tag != tmp.Tag) continue;
+            var condition = list[loop];
+            if (search_tag != null && search_tag != condition.Tag) continue;
 
             bool afterex = false;
             int margin = 0;
             foreach (RRRT.TaskCommand c in s.CmdPreset)
             {
-                if (c.Name.Equals(tmp.Command))
+                if (c.Name.Equals(condition.Command))
                 {
                     afterex = c.AfterExecute;
                     margin = int.Parse(c.Margin);
@@ -1120,7 +1120,7 @@ class RadioEpg
                 }
             }
 
-            var r = search_program(tmp);
+            var r = search_program(condition);
             //ヒットしたら予約
             var rc = r.Count;
             for (int i=0;i<rc;i++)
@@ -1141,7 +1141,7 @@ class RadioEpg
                 rd.ServiceID = e.service_id;
                 rd.StationName = station_table[rd.ServiceID].name;
                 rd.Comment = e.ShortInfo.text_char;
-                rd.RecFilePath = tmp.Command;
+                rd.RecFilePath = condition.Command;
                 rd.RecFileNameList.Add(e.SearchWord);
                 //番組延長連結
                 if (joinprogram) {
@@ -1181,7 +1181,7 @@ class RadioEpg
                             //自動調整予約-1は予約結果の反映が無いのでここで予約完了に書き換える
                             r2.ReserveID = uint.MaxValue;
                             break;
-                        } else if (r2.RecFileNameList[0].Equals(tmp.Command))
+                        } else if (r2.RecFileNameList[0].Equals(condition.Command))
                         {
                             Console.WriteLine("同じプリセット:上書き");
                             r2.ReserveID = uint.MaxValue;
@@ -1195,9 +1195,9 @@ class RadioEpg
                 if (!srsv) {
                     string fn = rd.Title+ " " + rd.StationName+ " "+ rd.StartTime.ToString("yyyy/MM/dd HH:mm:ss") + " 条件番号(" + (loop+1) + ")";
                     //放送後の番組表取得チェック
-                    if (tmp.DelayReserveCheck == "1")
+                    if (condition.DelayReserveCheck == "1")
                     {
-                        int h = tmp.DelayReserveHour;
+                        int h = condition.DelayReserveHour;
                         //開始時刻（マージン込み）を基準
                         DateTime checkTime = rd.StartTime.AddSeconds(-1 * margin);
                         if (afterex) checkTime = rd.StartTime.AddSeconds(rd.DurationSecond + margin);
@@ -1211,8 +1211,8 @@ class RadioEpg
                         {
                             log_add("放送後予約:" + fn);
                             //登録
-                            string ktag = rd.StartTime.ToString("yyyyMMddHHmmss")+"-"+tmp.Keyword.Replace("&"," ");
-                            task.regist_autoreservecheck(checkTime,ktag,tmp.Tag);
+                            string ktag = rd.StartTime.ToString("yyyyMMddHHmmss")+"-"+condition.Keyword.Replace("&"," ");
+                            task.regist_autoreservecheck(checkTime,ktag,condition.Tag);
                             continue;
                         }
                     }
