@@ -129,8 +129,8 @@ class RadioEpg
         String areaId = station.GetAttribute("area_id");
         foreach (XmlNode node in station.ChildNodes) {
             //変換テーブル作成
-            string tag = ((XmlElement)node.SelectSingleNode("id")).InnerText;
-            string name = ((XmlElement)node.SelectSingleNode("name")).InnerText;
+            string tag = node.SelectSingleNode("id").InnerText;
+            string name = node.SelectSingleNode("name").InnerText;
             UInt32 id = 0;
             foreach (KeyValuePair<UInt32, RadioStationInfo> kvp in station_table)
             {
@@ -586,10 +586,10 @@ class RadioEpg
                     ei.DurationFlag = 1;
                     ei.durationSec = UInt32.Parse(((XmlElement)prog).GetAttribute("dur"));
                     ei.ShortInfo = new EpgShortEventInfo();
-                    ei.ShortInfo.event_name = ((XmlElement)prog.SelectSingleNode("title")).InnerText;
-                    ei.ShortInfo.text_char = ((XmlElement)prog.SelectSingleNode("pfm")).InnerText;
+                    ei.ShortInfo.event_name = prog.SelectSingleNode("title").InnerText;
+                    ei.ShortInfo.text_char = prog.SelectSingleNode("pfm").InnerText;
                     ei.ExtInfo = new EpgExtendedEventInfo();
-                    ei.ExtInfo.text_char = ((XmlElement)prog.SelectSingleNode("info")).InnerText;
+                    ei.ExtInfo.text_char = prog.SelectSingleNode("info").InnerText;
                     ei.FreeCAFlag = 0;
 
                     DateTime new_s = ei.start_time;
@@ -659,9 +659,9 @@ class RadioEpg
         foreach (XmlNode item in itemList)
         {
             //番組日時情報
-            string ftStr = ((XmlElement)item.SelectSingleNode("starttime")).InnerText;
+            string ftStr = item.SelectSingleNode("starttime").InnerText;
             DateTime st = new DateTime(Int32.Parse(ftStr.Substring(0, 4)), Int32.Parse(ftStr.Substring(5, 2)), Int32.Parse(ftStr.Substring(8, 2)), Int32.Parse(ftStr.Substring(11, 2)), Int32.Parse(ftStr.Substring(14, 2)), Int32.Parse(ftStr.Substring(17, 2)), DateTimeKind.Utc);
-            ftStr = ((XmlElement)item.SelectSingleNode("endtime")).InnerText;
+            ftStr = item.SelectSingleNode("endtime").InnerText;
             DateTime en = new DateTime(Int32.Parse(ftStr.Substring(0, 4)), Int32.Parse(ftStr.Substring(5, 2)), Int32.Parse(ftStr.Substring(8, 2)), Int32.Parse(ftStr.Substring(11, 2)), Int32.Parse(ftStr.Substring(14, 2)), Int32.Parse(ftStr.Substring(17, 2)), DateTimeKind.Utc);
 
             TimeSpan ts = (en - st);
@@ -678,7 +678,7 @@ class RadioEpg
             ei.DurationFlag = 1;
             ei.durationSec = dur;
             ei.ShortInfo = new EpgShortEventInfo();
-            ei.ShortInfo.event_name = ((XmlElement)item.SelectSingleNode("title")).InnerText;
+            ei.ShortInfo.event_name = item.SelectSingleNode("title").InnerText;
             ei.ShortInfo.text_char = "";
             ei.FreeCAFlag = 0;
             //丸被り、頭潰れ、尻潰れなら削除
