@@ -144,13 +144,11 @@ namespace RRRT {
 		private String cgi_exec(String paramtext) {
 			MemoryStream output = new MemoryStream();
 			NameValueCollection param = new NameValueCollection();
-			String st;
 			String cmd;
 
-			st = paramtext;
-			if (st.Length > 0) {
+			if (paramtext.Length > 0) {
 
-				string[] vals = st.Split('&');
+				string[] vals = paramtext.Split('&');
 				foreach (string v in vals) {
 					string[] val = v.Split('=');
 					string key = val[0];
